@@ -66,10 +66,11 @@ namespace T_Boot.Tests
             About shown = null;
             EventHandler clickOk = (sender, e) =>
             {
-                shown = Application.OpenForms.OfType<About>().FirstOrDefault();
-                if (shown != null)
+                About open = Application.OpenForms.OfType<About>().FirstOrDefault();
+                if (open != null)
                 {
-                    ((Button)shown.Controls.Find("Button_Ok", true)[0]).PerformClick();
+                    shown = open;
+                    ((Button)open.Controls.Find("Button_Ok", true)[0]).PerformClick();
                 }
             };
             using (T_Boot_Wnd wnd = new T_Boot_Wnd())
