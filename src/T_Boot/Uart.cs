@@ -1,4 +1,6 @@
+using System;
 using System.IO.Ports;
+using System.Threading;
 
 namespace T_Boot
 {
@@ -6,6 +8,7 @@ namespace T_Boot
     {
         public SerialPort Usart = new SerialPort();
         public CommonLib.FIFO FiFo = new CommonLib.FIFO();
+        private Thread MonoRxThread;
 
         public bool UartInit(string port_name, int baud_rate)
         {
@@ -17,6 +20,13 @@ namespace T_Boot
             Usart.PortName = port_name;
             Usart.BaudRate = baud_rate;
             Usart.DataReceived += new SerialDataReceivedEventHandler(UartRxEvent);
+            // Mono declares DataReceived but never raises it, so there a thread looks for bytes instead.
+            if ((MonoRxThread == null) && (Type.GetType("Mono.Runtime") != null))
+            {
+                MonoRxThread = new Thread(UartRxPoll);
+                MonoRxThread.IsBackground = true;
+                MonoRxThread.Start();
+            }
             if(!Usart.IsOpen)
             {
                 try
@@ -38,8 +48,27 @@ namespace T_Boot
             }
         }
 
+        private void UartRxPoll()
+        {
+            while (true)
+            {
+                try
+                {
+                    if (Usart.IsOpen && (Usart.BytesToRead > 0))
+                    {
+                        UartRxEvent(Usart, null);
+                    }
+                }
+                catch
+                {
+                    // UartInit closed the port between the look and the read; the next look goes on.
+                }
+                Thread.Sleep(1);
+            }
+        }
+
         /// <summary>
-        /// Runs on the SerialPort event thread.
+        /// Runs on the SerialPort event thread, or under Mono on UartRxPoll's thread.
         /// </summary>
         private void UartRxEvent(object sender, SerialDataReceivedEventArgs e)
         {
