@@ -23,8 +23,7 @@ namespace CommonLib
 
         /// <summary>
         /// Splits src into 128-byte chunks and returns how many it stored. It returns 0 when num is
-        /// under 128. Each loop pass copies a full 128 bytes, so src must hold at least num rounded
-        /// up to a multiple of 128.
+        /// under 128. The last chunk takes the 1 to 128 bytes that remain, and zeros after them.
         /// </summary>
         public static int ByteSplit_128(byte[] src, int num, BytPkt128T[] dst)
         {
@@ -36,16 +35,16 @@ namespace CommonLib
                 return dst_idx;
             }
 
-            for(src_idx = 0; src_idx < num; src_idx += 128)
+            for(src_idx = 0; src_idx < num - 128; src_idx += 128)
             {
                 pkt = new BytPkt128T();
                 ByteCpy(src, src_idx, pkt.split_pkt, 0, 128);
                 dst[dst_idx++] = pkt;
             }
-            // For num 300 the loop stores chunks at 0, 128 and 256. This extra chunk copies the 44
-            // bytes from 256 again, so the count is 4.
+            // For num 300 the loop stores chunks at 0 and 128, and this last chunk the 44 bytes
+            // from 256, so the count is 3.
             pkt = new BytPkt128T();
-            ByteCpy(src, src_idx - 128, pkt.split_pkt, 0, num - (src_idx - 128));
+            ByteCpy(src, src_idx, pkt.split_pkt, 0, num - src_idx);
             dst[dst_idx++] = pkt;
 
             return dst_idx;

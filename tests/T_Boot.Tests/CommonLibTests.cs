@@ -47,15 +47,16 @@ namespace T_Boot.Tests
         }
 
         [Fact]
-        public void ByteSplit_128_CopiesChunksAndTheTailAgain()
+        public void ByteSplit_128_CopiesChunksAndZeroFillsTheTail()
         {
             byte[] src = Enumerable.Range(0, 512).Select(i => (byte)(i % 251 + 1)).ToArray();
             BytPkt128T[] dst = new BytPkt128T[8];
 
-            Assert.Equal(4, Memory.ByteSplit_128(src, 300, dst));
+            Assert.Equal(3, Memory.ByteSplit_128(src, 300, dst));
             Assert.Equal(src.Take(128), dst[0].split_pkt);
-            Assert.Equal(src.Skip(256).Take(128), dst[2].split_pkt);
-            Assert.Equal(src.Skip(256).Take(44).Concat(new byte[84]), dst[3].split_pkt);
+            Assert.Equal(src.Skip(256).Take(44).Concat(new byte[84]), dst[2].split_pkt);
+            Assert.Equal(2, Memory.ByteSplit_128(src, 256, dst));
+            Assert.Equal(src.Skip(128).Take(128), dst[1].split_pkt);
             Assert.Equal(0, Memory.ByteSplit_128(src, 127, dst));
         }
     }
