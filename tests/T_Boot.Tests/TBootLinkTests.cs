@@ -1,3 +1,4 @@
+using System.Linq;
 using T_Boot.source_code.TBoot_Manager;
 using Xunit;
 
@@ -37,6 +38,14 @@ namespace T_Boot.Tests
             Assert.Equal(0, Feed(0xAA, 0x02, 0x00));
             Assert.Equal(1, Feed(0x64, 0x00, 0xCC));
             Assert.Equal(0x64, pkgs[0].payload[0]);
+        }
+
+        [Fact]
+        public void FramesBeyondAFullArray_ComeInTheNextCall()
+        {
+            byte[] five = Enumerable.Repeat(Heartbeat, 5).SelectMany(frame => frame).ToArray();
+            Assert.Equal(4, Feed(five));
+            Assert.Equal(1, Feed());
         }
 
         [Fact]

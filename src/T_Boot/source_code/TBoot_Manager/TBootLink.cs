@@ -126,6 +126,8 @@ namespace T_Boot.source_code.TBoot_Manager
                             // next call.
                             if(cnt >= pkg.Length)
                             {
+                                ParseCnt = 0;
+                                PayloadLen = 0;
                                 break;
                             }
                         }
