@@ -46,6 +46,7 @@ namespace T_Boot.source_code.TBoot_Manager
         {
             TBootRxPkgT[] rx_pkgs = new TBootRxPkgT[50];
             UInt32 tick = 0;
+            bool rx_since_heartbeat = false;
             TBootManInit();
             while (true)
             {
@@ -80,6 +81,12 @@ namespace T_Boot.source_code.TBoot_Manager
                 }
                 else if((tick % 20) == 0)
                 {
+                    // No packet since the last heartbeat, 20 ticks ago: the device is gone.
+                    if (!rx_since_heartbeat)
+                    {
+                        TBootManOutput.salver_status = TBootSalverStatusT.disconnect;
+                    }
+                    rx_since_heartbeat = false;
                     TbootLinker.TBootTxHeartbeat();
                 }
                 
@@ -92,8 +99,9 @@ namespace T_Boot.source_code.TBoot_Manager
                     switch(rx_pkgs[i].pkg_id)
                     {
                         default:
-                            // Any valid packet marks the device connected. This loop never sets it
-                            // back to disconnect.
+                            // Any valid packet marks the device connected, until a heartbeat goes
+                            // unanswered.
+                            rx_since_heartbeat = true;
                             TBootManOutput.salver_status = TBootSalverStatusT.connected; ;
                             break;
                     }
