@@ -11,12 +11,12 @@ namespace T_Boot
 
         public string GetFmInfo(string path)
         {
-            byte[] temp = new byte[SD_BOOT_FIRMWARE_INFO_SIZE + 1];
+            byte[] temp = new byte[SD_BOOT_FIRMWARE_INFO_SIZE];
             FileStream fs = File.OpenRead(path);
             fs.Seek(TFU_INFO_ADDR_OFFSET, SeekOrigin.Begin);
 
             fs.Read(temp, 0, SD_BOOT_FIRMWARE_INFO_SIZE);
-            // The whole buffer is XORed, including the spare byte at the end.
+            fs.Close();
             GetFmDecode(temp);
             return System.Text.Encoding.ASCII.GetString(temp);
         }
@@ -27,6 +27,7 @@ namespace T_Boot
             // When the file is larger than data, it returns 0 without reading anything.
             if (data.Length < fs.Length)
             {
+                fs.Close();
                 return 0;
             }
 
