@@ -19,6 +19,7 @@ namespace T_Boot
             }
             Usart.PortName = port_name;
             Usart.BaudRate = baud_rate;
+            Usart.DataReceived -= new SerialDataReceivedEventHandler(UartRxEvent);
             Usart.DataReceived += new SerialDataReceivedEventHandler(UartRxEvent);
             // Mono declares DataReceived but never raises it, so there a thread looks for bytes instead.
             if ((MonoRxThread == null) && (Type.GetType("Mono.Runtime") != null))
