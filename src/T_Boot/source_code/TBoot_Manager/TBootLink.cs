@@ -6,7 +6,7 @@ namespace T_Boot.source_code.TBoot_Manager
     {
         private const byte TBOOT_STX = 0xAA;            //stx
         private const byte T_BOOT_HEADER_SIZE = 0x3;    //包头大小
-        private const byte T_BOOT_END_SIEZ = 0x1;     //包尾大小
+        private const byte T_BOOT_END_SIZE = 0x1;     //包尾大小
 
        
         private const byte TBOOT_STX_OFFSET = 0;        //起始字节偏移地址
@@ -16,7 +16,7 @@ namespace T_Boot.source_code.TBoot_Manager
         /// <summary>
         /// 200 + 3 + 1 = 204.
         /// </summary>
-        private const byte T_BOOT_BYTE_BUFFER_SIZE = TBootConfigT.T_BOOT_MAX_PAYLOAD_SIZE + T_BOOT_HEADER_SIZE + T_BOOT_END_SIEZ;
+        private const byte T_BOOT_BYTE_BUFFER_SIZE = TBootConfigT.T_BOOT_MAX_PAYLOAD_SIZE + T_BOOT_HEADER_SIZE + T_BOOT_END_SIZE;
         public Uart Usart = new Uart();
 
         /***********************协议解析相关 变量声明***********************/
@@ -36,7 +36,7 @@ namespace T_Boot.source_code.TBoot_Manager
         /// </summary>
         private void TBootEncPkg(TBootTxPkgT pkg)
         {
-            byte[] buff = new byte[TBootConfigT.T_BOOT_MAX_PAYLOAD_SIZE + 3 + 1];
+            byte[] buff = new byte[T_BOOT_BYTE_BUFFER_SIZE];
             buff[TBOOT_STX_OFFSET] = TBOOT_STX;
             buff[TBOOT_PAD_LEN_OFFSET] = pkg.dat_len;
             buff[TBOOT_PKG_ID_OFFSET] = pkg.pkg_id;
@@ -64,7 +64,7 @@ namespace T_Boot.source_code.TBoot_Manager
             pkg.dat_len = src[TBOOT_PAD_LEN_OFFSET];
             pkg.pkg_id = src[TBOOT_PKG_ID_OFFSET];
 
-            if(pkg.dat_len != len - T_BOOT_HEADER_SIZE - T_BOOT_END_SIEZ)
+            if(pkg.dat_len != len - T_BOOT_HEADER_SIZE - T_BOOT_END_SIZE)
             {
                 return false;
             }
@@ -83,7 +83,7 @@ namespace T_Boot.source_code.TBoot_Manager
             byte[] temp = new byte[1];
             while (true)
             {
-                TBootRxPkgT pkg2x = new TBootRxPkgT();
+                TBootRxPkgT rx_pkg = new TBootRxPkgT();
                 if (Usart.FiFo.FiFoGetRxCount() == 0)        //无串口指令，退出
                 {
                     break ;
@@ -115,12 +115,12 @@ namespace T_Boot.source_code.TBoot_Manager
                     }
                     // A frame is complete at payload length + 4 bytes. A heartbeat with a 2-byte
                     // payload completes at 6.
-                    if (ParseCnt == ((PayloadLen) + T_BOOT_HEADER_SIZE + T_BOOT_END_SIEZ))   //判断是否完成一包解析
+                    if (ParseCnt == ((PayloadLen) + T_BOOT_HEADER_SIZE + T_BOOT_END_SIZE))   //判断是否完成一包解析
                     {
                         
-                        if (TBootDecPkg(RxBuf, ParseCnt, pkg2x))
+                        if (TBootDecPkg(RxBuf, ParseCnt, rx_pkg))
                         {
-                            pkg[cnt] = pkg2x;
+                            pkg[cnt] = rx_pkg;
                             cnt++;
                             // Stops when the array is full. Unread bytes stay in the FIFO for the
                             // next call.
