@@ -27,7 +27,6 @@ namespace T_Boot
         [STAThread]
         static void Main()
         {
-            source_code.main.List_Man List_Man = new source_code.main.List_Man();
             source_code.TBoot_Manager.TBoot_Man tboot_man = new source_code.TBoot_Manager.TBoot_Man();
             // The manager loop runs forever on its own thread. It shares state with the form only
             // through the static List_Man lists.
