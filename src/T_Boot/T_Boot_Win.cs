@@ -128,7 +128,7 @@ namespace T_Boot{
                 // it, so values above 100 are skipped and the bar keeps its last value.
                 if(TBootMOutput.progress <= 100)
                 {
-                    FmUpdatePregress.Value = (int)TBootMOutput.progress;
+                    FmUpdatePregress.Value = TBootMOutput.progress;
                 }
                 // Any other connection state leaves the title as it was.
                 if (TBootMOutput.salver_status == source_code.TBoot_Manager.TBootSalverStatusT.disconnect)

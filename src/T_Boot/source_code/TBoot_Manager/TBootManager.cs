@@ -102,7 +102,7 @@ namespace T_Boot.source_code.TBoot_Manager
                             // Any valid packet marks the device connected, until a heartbeat goes
                             // unanswered.
                             rx_since_heartbeat = true;
-                            TBootManOutput.salver_status = TBootSalverStatusT.connected; ;
+                            TBootManOutput.salver_status = TBootSalverStatusT.connected;
                             break;
                     }
                 }
