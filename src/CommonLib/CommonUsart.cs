@@ -75,7 +75,7 @@ namespace CommonLib
                 index = FiFoChannel.transmit.count;
                 if (index != 0)
                 {
-                    index = --FiFoChannel.transmit.count;
+                    FiFoChannel.transmit.count--;
                     index = FiFoChannel.transmit.read_index;
                     dat[size] = FiFoChannel.transmit.buffer[index];
                     FiFoChannel.transmit.read_index = (index + 1) % FIFOT.FIFO_SIZE;
@@ -131,7 +131,7 @@ namespace CommonLib
                 index = FiFoChannel.receive.count;
                 if (index != 0)
                 {
-                    index = --FiFoChannel.receive.count;
+                    FiFoChannel.receive.count--;
                     index = FiFoChannel.receive.read_index;
                     dat[size] = FiFoChannel.receive.buffer[index];
                     FiFoChannel.receive.read_index = (index + 1) % FIFOT.FIFO_SIZE;
@@ -153,7 +153,7 @@ namespace CommonLib
                 index = FiFoChannel.receive.count;
                 if (index != 0)
                 {
-                    index = --FiFoChannel.receive.count;
+                    FiFoChannel.receive.count--;
                     index = FiFoChannel.receive.read_index;
                     dat[size] = FiFoChannel.receive.buffer[index];
                     FiFoChannel.receive.read_index = (index + 1) % FIFOT.FIFO_SIZE;
