@@ -110,12 +110,12 @@ namespace CommonLib
         private readonly int TimeoutInterval = 1000;
 
         /// <summary>
-        /// overtimt is in milliseconds. Timing starts here, and the object has no restart, so a new
+        /// overtime is in milliseconds. Timing starts here, and the object has no restart, so a new
         /// wait needs a new instance.
         /// </summary>
-        public OverTimeT(int overtimt)
+        public OverTimeT(int overtime)
         {
-            TimeoutInterval = overtimt;
+            TimeoutInterval = overtime;
             LastTicks = DateTime.Now.Ticks;
         }
         public bool IsTimeout()
