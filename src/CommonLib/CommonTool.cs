@@ -76,7 +76,7 @@ namespace CommonLib
         public static uint BytToUsInt32(byte[] buffer, byte offset)
         {
             uint result;
-            result = (uint)buffer[offset];
+            result = buffer[offset];
             result += ((uint)(buffer[offset + 1]) << 8);
             result += ((uint)(buffer[offset + 2]) << 16);
             result += ((uint)(buffer[offset + 3]) << 24);
@@ -92,7 +92,7 @@ namespace CommonLib
         public static ushort BytToUnShort16(byte[] buffer, byte offset)
         {
             ushort result;
-            result = (ushort)(buffer[offset]);
+            result = buffer[offset];
             result += (ushort)(buffer[offset + 1] << 8);
             return result;
         }
