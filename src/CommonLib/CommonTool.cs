@@ -73,7 +73,7 @@ namespace CommonLib
         /// <summary>
         /// Little-endian: buffer[offset] is the lowest byte.
         /// </summary>
-        public static uint BytToUsInt32(byte[] buffer, byte offset)
+        public static uint BytToUnInt32(byte[] buffer, byte offset)
         {
             uint result;
             result = buffer[offset];
@@ -82,7 +82,7 @@ namespace CommonLib
             result += ((uint)(buffer[offset + 3]) << 24);
             return result;
         }
-        public static void UnInt32tToByt(uint val, byte[] buffer, byte offset)
+        public static void UnInt32ToByt(uint val, byte[] buffer, byte offset)
         {
             buffer[offset] = (byte)(val);
             buffer[offset + 1] = (byte)(val >> 8);

@@ -37,9 +37,9 @@ namespace T_Boot.Tests
         public void TypeCvt_IsLittleEndian()
         {
             byte[] buf = new byte[6];
-            TypeCvt.UnInt32tToByt(0x12345678, buf, 1);
+            TypeCvt.UnInt32ToByt(0x12345678, buf, 1);
             Assert.Equal(new byte[] { 0, 0x78, 0x56, 0x34, 0x12, 0 }, buf);
-            Assert.Equal(0x12345678u, TypeCvt.BytToUsInt32(buf, 1));
+            Assert.Equal(0x12345678u, TypeCvt.BytToUnInt32(buf, 1));
 
             TypeCvt.UnShort16ToByt(0xBEEF, buf, 4);
             Assert.Equal(new byte[] { 0xEF, 0xBE }, buf.Skip(4));

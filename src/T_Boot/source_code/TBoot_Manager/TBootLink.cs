@@ -216,7 +216,7 @@ namespace T_Boot.source_code.TBoot_Manager
             TBootTxPkgT pkg = new TBootTxPkgT();
             pkg.pkg_id = TBootIDT.TBOOT_ID_FM_WRITE_STX;
             pkg.dat_len = TBootMsgT.TBOOT_FM_WRITE_STX_PLD_LEN;
-            CommonLib.TypeCvt.UnInt32tToByt(size, pkg.payload, TBootMsgT.TBOOT_FM_WRITE_STX_SIZE_OFFSET);
+            CommonLib.TypeCvt.UnInt32ToByt(size, pkg.payload, TBootMsgT.TBOOT_FM_WRITE_STX_SIZE_OFFSET);
             TBootEncPkg(pkg);
         }
 
@@ -277,7 +277,7 @@ namespace T_Boot.source_code.TBoot_Manager
             {
                 return -1;
             }
-            fm_size = CommonLib.TypeCvt.BytToUsInt32(rx_pkg.payload, TBootMsgT.TBOOT_FM_WRITE_STX_SIZE_OFFSET);
+            fm_size = CommonLib.TypeCvt.BytToUnInt32(rx_pkg.payload, TBootMsgT.TBOOT_FM_WRITE_STX_SIZE_OFFSET);
             // Sizes above int.MaxValue come back negative after this cast.
             return (int)fm_size;
         }
