@@ -10,7 +10,7 @@ namespace T_Boot.source_code.TBoot_Manager
 
        
         private const byte TBOOT_STX_OFFSET = 0;        //起始字节偏移地址
-        private const byte TBOOT_PAD_LEN_OFFSET = 1;        //数据长度偏移地址
+        private const byte TBOOT_PLD_LEN_OFFSET = 1;        //数据长度偏移地址
         private const byte TBOOT_PKG_ID_OFFSET = 2;     //标识符偏移地址
         
         /// <summary>
@@ -38,7 +38,7 @@ namespace T_Boot.source_code.TBoot_Manager
         {
             byte[] buff = new byte[T_BOOT_BYTE_BUFFER_SIZE];
             buff[TBOOT_STX_OFFSET] = TBOOT_STX;
-            buff[TBOOT_PAD_LEN_OFFSET] = pkg.dat_len;
+            buff[TBOOT_PLD_LEN_OFFSET] = pkg.dat_len;
             buff[TBOOT_PKG_ID_OFFSET] = pkg.pkg_id;
             CommonLib.Memory.ByteCpy(pkg.payload, 0, buff, T_BOOT_HEADER_SIZE, pkg.dat_len);
             // The checksum sits right after the payload at index 3 + dat_len.
@@ -61,7 +61,7 @@ namespace T_Boot.source_code.TBoot_Manager
             {
                 return false;
             }
-            pkg.dat_len = src[TBOOT_PAD_LEN_OFFSET];
+            pkg.dat_len = src[TBOOT_PLD_LEN_OFFSET];
             pkg.pkg_id = src[TBOOT_PKG_ID_OFFSET];
 
             if(pkg.dat_len != len - T_BOOT_HEADER_SIZE - T_BOOT_END_SIZE)
