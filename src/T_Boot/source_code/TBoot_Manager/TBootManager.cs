@@ -116,11 +116,11 @@ namespace T_Boot.source_code.TBoot_Manager
             // 4000 slots, enough for TBOOT_MAX_FM_SIZE.
             CommonLib.BytPkt128T[] fm_data_splited = new CommonLib.BytPkt128T[TBootManConfigT.TBOOT_MAX_FM_SIZE/128];
             TBootRxPkgT[] rx_pkgs = new TBootRxPkgT[50];
-            int rx_pkgs_cut = 0;
+            int rx_pkgs_idx = 0;
             int rx_cnt = 0;
-            int fm_encode_size;
-            // fm_encode_size counts chunks and is used as the progress denominator.
-            fm_encode_size = CommonLib.Memory.ByteSplit_128(fm_encode, size, fm_data_splited);
+            int fm_pkt_cnt;
+            // The chunk count is the progress denominator.
+            fm_pkt_cnt = CommonLib.Memory.ByteSplit_128(fm_encode, size, fm_data_splited);
 
             // Discards stale bytes so the first packet read belongs to this session.
             TbootLinker.Usart.FiFo.FiFoReset();     //清空串口缓存区
@@ -160,13 +160,13 @@ namespace T_Boot.source_code.TBoot_Manager
                     System.Threading.Thread.Sleep(5);
                 }
 
-                rx_pkgs_cut = 0;
-                while (rx_pkgs_cut < rx_cnt)
+                rx_pkgs_idx = 0;
+                while (rx_pkgs_idx < rx_cnt)
                 {
-                    switch (rx_pkgs[rx_pkgs_cut].pkg_id)
+                    switch (rx_pkgs[rx_pkgs_idx].pkg_id)
                     {
                         case TBootIDT.TBOOT_ID_FM_REQ:
-                            int pkg_order = TbootLinker.TBootGetFmRequest(rx_pkgs[rx_pkgs_cut]);
+                            int pkg_order = TbootLinker.TBootGetFmRequest(rx_pkgs[rx_pkgs_idx]);
                             // Orders outside the chunk array are not answered, but progress is
                             // still updated from them.
                             if (pkg_order < fm_data_splited.Length)
@@ -174,7 +174,7 @@ namespace T_Boot.source_code.TBoot_Manager
                                 TbootLinker.TBootTxFmWrite((ushort)pkg_order, fm_data_splited[pkg_order].split_pkt);
                             }
                             // Requesting order 9 out of 40 chunks gives (10 * 100) / 40 = 25.
-                            TBootManOutput.progress = (byte)(((pkg_order + 1) *100)/ fm_encode_size);    //更新进度
+                            TBootManOutput.progress = (byte)(((pkg_order + 1) *100)/ fm_pkt_cnt);    //更新进度
                             break;
                         case TBootIDT.TBOOT_ID_FM_OK:
                             TBootManOutput.progress = 100;    //结尾100；
@@ -184,7 +184,7 @@ namespace T_Boot.source_code.TBoot_Manager
                         default:
                             break;
                     }
-                    rx_pkgs_cut++ ;
+                    rx_pkgs_idx++;
                 }
             }
         }
