@@ -19,8 +19,8 @@ namespace T_Boot{
         private Button Button_FirmwareUpdate;
         private RichTextBox RichTxt_SysLog;
         private OpenFileDialog Dialog_LoadFile;
-        private Timer StsusUpTimer;
-        private ProgressBar FmUpdatePregress;
+        private Timer StatusUpTimer;
+        private ProgressBar FmUpdateProgress;
         private Label Lab_UpdateStats;
         private System.ComponentModel.IContainer components = null;
         public T_Boot_Wnd()
@@ -64,8 +64,8 @@ namespace T_Boot{
 
         private void MenuItem_About_Click(object sender, EventArgs e)
         {
-            About tBoot_ABout = new About();
-            tBoot_ABout.ShowDialog();
+            About tBoot_About = new About();
+            tBoot_About.ShowDialog();
         }
 
         private void ComBo_DropDown(object sender, EventArgs e)
@@ -128,7 +128,7 @@ namespace T_Boot{
                 // it, so values above 100 are skipped and the bar keeps its last value.
                 if(TBootMOutput.progress <= 100)
                 {
-                    FmUpdatePregress.Value = TBootMOutput.progress;
+                    FmUpdateProgress.Value = TBootMOutput.progress;
                 }
                 // Any other connection state leaves the title as it was.
                 if (TBootMOutput.salver_status == source_code.TBoot_Manager.TBootSalverStatusT.disconnect)
@@ -162,14 +162,14 @@ namespace T_Boot{
             this.Button_FirmwareUpdate = new System.Windows.Forms.Button();
             this.RichTxt_SysLog = new System.Windows.Forms.RichTextBox();
             this.Dialog_LoadFile = new System.Windows.Forms.OpenFileDialog();
-            this.StsusUpTimer = new System.Windows.Forms.Timer(this.components);
-            this.FmUpdatePregress = new System.Windows.Forms.ProgressBar();
+            this.StatusUpTimer = new System.Windows.Forms.Timer(this.components);
+            this.FmUpdateProgress = new System.Windows.Forms.ProgressBar();
             this.Lab_UpdateStats = new System.Windows.Forms.Label();
             System.Windows.Forms.MenuStrip Menu = new System.Windows.Forms.MenuStrip();
             System.Windows.Forms.ToolStripMenuItem MenuItem_Help = new System.Windows.Forms.ToolStripMenuItem();
             System.Windows.Forms.GroupBox FirmwareBox = new System.Windows.Forms.GroupBox();
-            System.Windows.Forms.Label ComPortSelectLable = new System.Windows.Forms.Label();
-            System.Windows.Forms.Label FileSelectLable = new System.Windows.Forms.Label();
+            System.Windows.Forms.Label ComPortSelectLabel = new System.Windows.Forms.Label();
+            System.Windows.Forms.Label FileSelectLabel = new System.Windows.Forms.Label();
             System.Windows.Forms.GroupBox StatusBox = new System.Windows.Forms.GroupBox();
             Menu.SuspendLayout();
             FirmwareBox.SuspendLayout();
@@ -210,8 +210,8 @@ namespace T_Boot{
             FirmwareBox.BackColor = System.Drawing.Color.WhiteSmoke;
             FirmwareBox.Controls.Add(this.Button_LoadFile);
             FirmwareBox.Controls.Add(this.TxtBox_FileInfo);
-            FirmwareBox.Controls.Add(ComPortSelectLable);
-            FirmwareBox.Controls.Add(FileSelectLable);
+            FirmwareBox.Controls.Add(ComPortSelectLabel);
+            FirmwareBox.Controls.Add(FileSelectLabel);
             FirmwareBox.Controls.Add(this.ComBo_SerialChoose);
             FirmwareBox.Controls.Add(this.Button_FirmwareUpdate);
             FirmwareBox.Font = new System.Drawing.Font("微软雅黑", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
@@ -247,27 +247,27 @@ namespace T_Boot{
             this.TxtBox_FileInfo.Size = new System.Drawing.Size(287, 23);
             this.TxtBox_FileInfo.TabIndex = 26;
             // 
-            // ComPortSelectLable
+            // ComPortSelectLabel
             // 
-            ComPortSelectLable.AutoSize = true;
-            ComPortSelectLable.Font = new System.Drawing.Font("微软雅黑", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            ComPortSelectLable.ForeColor = System.Drawing.Color.Red;
-            ComPortSelectLable.Location = new System.Drawing.Point(461, 14);
-            ComPortSelectLable.Name = "ComPortSelectLable";
-            ComPortSelectLable.Size = new System.Drawing.Size(63, 16);
-            ComPortSelectLable.TabIndex = 22;
-            ComPortSelectLable.Text = "Hw Linker";
+            ComPortSelectLabel.AutoSize = true;
+            ComPortSelectLabel.Font = new System.Drawing.Font("微软雅黑", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            ComPortSelectLabel.ForeColor = System.Drawing.Color.Red;
+            ComPortSelectLabel.Location = new System.Drawing.Point(461, 14);
+            ComPortSelectLabel.Name = "ComPortSelectLabel";
+            ComPortSelectLabel.Size = new System.Drawing.Size(63, 16);
+            ComPortSelectLabel.TabIndex = 22;
+            ComPortSelectLabel.Text = "Hw Linker";
             // 
-            // FileSelectLable
+            // FileSelectLabel
             // 
-            FileSelectLable.AutoSize = true;
-            FileSelectLable.Font = new System.Drawing.Font("微软雅黑", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
-            FileSelectLable.ForeColor = System.Drawing.Color.Black;
-            FileSelectLable.Location = new System.Drawing.Point(8, 37);
-            FileSelectLable.Name = "FileSelectLable";
-            FileSelectLable.Size = new System.Drawing.Size(60, 17);
-            FileSelectLable.TabIndex = 24;
-            FileSelectLable.Text = "Location:";
+            FileSelectLabel.AutoSize = true;
+            FileSelectLabel.Font = new System.Drawing.Font("微软雅黑", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
+            FileSelectLabel.ForeColor = System.Drawing.Color.Black;
+            FileSelectLabel.Location = new System.Drawing.Point(8, 37);
+            FileSelectLabel.Name = "FileSelectLabel";
+            FileSelectLabel.Size = new System.Drawing.Size(60, 17);
+            FileSelectLabel.TabIndex = 24;
+            FileSelectLabel.Text = "Location:";
             // 
             // ComBo_SerialChoose
             // 
@@ -302,7 +302,7 @@ namespace T_Boot{
             // StatusBox
             // 
             StatusBox.Controls.Add(this.Lab_UpdateStats);
-            StatusBox.Controls.Add(this.FmUpdatePregress);
+            StatusBox.Controls.Add(this.FmUpdateProgress);
             StatusBox.Controls.Add(this.RichTxt_SysLog);
             StatusBox.Font = new System.Drawing.Font("微软雅黑", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
             StatusBox.ForeColor = System.Drawing.Color.Black;
@@ -329,19 +329,19 @@ namespace T_Boot{
             // 
             this.Dialog_LoadFile.Filter = "|*.tfu";
             // 
-            // StsusUpTimer
+            // StatusUpTimer
             // 
-            this.StsusUpTimer.Enabled = true;
-            this.StsusUpTimer.Tick += new System.EventHandler(this.StatusTimer_Event);
+            this.StatusUpTimer.Enabled = true;
+            this.StatusUpTimer.Tick += new System.EventHandler(this.StatusTimer_Event);
             // 
-            // FmUpdatePregress
+            // FmUpdateProgress
             // 
-            this.FmUpdatePregress.ForeColor = System.Drawing.SystemColors.HotTrack;
-            this.FmUpdatePregress.Location = new System.Drawing.Point(8, 121);
-            this.FmUpdatePregress.Name = "FmUpdatePregress";
-            this.FmUpdatePregress.Size = new System.Drawing.Size(410, 15);
-            this.FmUpdatePregress.Style = System.Windows.Forms.ProgressBarStyle.Continuous;
-            this.FmUpdatePregress.TabIndex = 1;
+            this.FmUpdateProgress.ForeColor = System.Drawing.SystemColors.HotTrack;
+            this.FmUpdateProgress.Location = new System.Drawing.Point(8, 121);
+            this.FmUpdateProgress.Name = "FmUpdateProgress";
+            this.FmUpdateProgress.Size = new System.Drawing.Size(410, 15);
+            this.FmUpdateProgress.Style = System.Windows.Forms.ProgressBarStyle.Continuous;
+            this.FmUpdateProgress.TabIndex = 1;
             // 
             // Lab_UpdateStats
             // 

@@ -29,7 +29,7 @@ namespace T_Boot.Tests
                 using (T_Boot_Wnd wnd = new T_Boot_Wnd())
                 {
                     Control label = wnd.Controls.Find("Lab_UpdateStats", true)[0];
-                    ProgressBar bar = (ProgressBar)wnd.Controls.Find("FmUpdatePregress", true)[0];
+                    ProgressBar bar = (ProgressBar)wnd.Controls.Find("FmUpdateProgress", true)[0];
                     Tick(wnd);
                     Assert.Equal("Updateing...", label.Text);
                     Assert.Equal(40, bar.Value);
