@@ -122,18 +122,16 @@ namespace T_Boot.source_code.TBoot_Manager
                         {
                             pkg[cnt] = rx_pkg;
                             cnt++;
-                            // Stops when the array is full. Unread bytes stay in the FIFO for the
-                            // next call.
-                            if(cnt >= pkg.Length)
-                            {
-                                ParseCnt = 0;
-                                PayloadLen = 0;
-                                break;
-                            }
                         }
                         // State resets whether or not decoding succeeded.
                         ParseCnt = 0;
                         PayloadLen = 0;
+                        // Stops when the array is full. Unread bytes stay in the FIFO for the
+                        // next call.
+                        if(cnt >= pkg.Length)
+                        {
+                            break;
+                        }
                     }
                     else
                     {
